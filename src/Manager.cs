@@ -7,7 +7,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using static UserData;
-using static UserData.User;
 using static RaceCosts;
 using static RaceCosts.Cost;
 
