@@ -119,7 +119,7 @@ public class Challenges : MonoBehaviour
         if (LastTime.Hours >= 24 || LastTime.TotalSeconds <= 0)
         {
             Generate();
-            if(LastTime.TotalSeconds > 0)
+            if(LastTime.TotalSeconds <= 0)
                 UserData.User.AddCurrency(UserData.CurrencyTypes.DaysAfter, 1);
         }
         Load();

@@ -409,7 +409,7 @@ public class Manager : MonoBehaviour
 		Cars[0].IsOtherPlayer = !IsFakeMatch;
 		CurrentGameType = IsFakeMatch ? GameType.FakeOnline : GameType.Online;
 		Opponent = Username;
-		ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>().text = Username;
+		ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>(true).text = Username;
 		StartMatch();
 		if (fakeMatchListener != null)
 			StopCoroutine(fakeMatchListener);
@@ -491,7 +491,7 @@ public class Manager : MonoBehaviour
             case MessageTypes.FacebookName:
 				JsonUtility.FromJsonOverwrite(message.message, _facebookname);
 				Debug.Log("Facebook name received: " + _facebookname);
-				ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>().text = _facebookname._Name;
+				ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>(true).text = _facebookname._Name;
 				StartCoroutine(LoadFacebookImage());
 				break;
             case MessageTypes.CarData:

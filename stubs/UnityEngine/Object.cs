@@ -133,7 +133,7 @@ namespace UnityEngine
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type) { return components.FirstOrDefault(c => type.IsInstanceOfType(c)); }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
-        public T GetComponentInChildren<T>() { return transform.FindInChildren<T>(); }
+        public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.FindInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return transform.GetComponentInParent<T>(); }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -164,7 +164,7 @@ namespace UnityEngine
         public T GetComponent<T>() { return go.GetComponent<T>(); }
         public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-        public T GetComponentInChildren<T>() { return transform.FindInChildren<T>(); }
+        public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.FindInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>()
         {
             for (Transform t = transform; t != null; t = t.parent)
@@ -250,17 +250,17 @@ namespace UnityEngine
             localScale = other.localScale;
         }
 
-        internal T FindInChildren<T>() { return GetComponentInChildrenOf<T>(this); }
-        static T GetComponentInChildrenOf<T>(Transform t)
+        internal T FindInChildren<T>(bool includeInactive) { return GetComponentInChildrenOf<T>(this, includeInactive); }
+        static T GetComponentInChildrenOf<T>(Transform t, bool includeInactive)
         {
-            if (t.gameObject.activeInHierarchy)
+            if (includeInactive || t.gameObject.activeInHierarchy)
             {
                 T c = t.gameObject.GetComponent<T>();
                 if (c != null) return c;
             }
             foreach (Transform child in t.children)
             {
-                T c = GetComponentInChildrenOf<T>(child);
+                T c = GetComponentInChildrenOf<T>(child, includeInactive);
                 if (c != null) return c;
             }
             return default(T);

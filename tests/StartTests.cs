@@ -1,0 +1,32 @@
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void FirstStartRunsTheTutorialThenASecondStartGoesToTheMenu()
+    {
+        string prefs = Host.Save();
+        string first = Host.Run(prefs, @"
+        wait 6
+        show PlayerCar
+        show AssetLoadFill");
+        Assert.Contains("LoginResult (): True", first);
+        Assert.Contains("StartGame(): AI", first);
+        Assert.Contains("[car J3.2 E/G", Host.Line(first, "PlayerCar"));
+        Assert.Matches(@"^AssetLoadFill \[image( fill=1)?\]$", Host.Line(first, "AssetLoadFill"));
+
+        string second = Host.Run(prefs, @"
+        wait 5
+        show PanelMenu");
+        Assert.DoesNotContain("StartGame", second);
+        Assert.DoesNotContain("Exception", second);
+        Assert.Equal("GoldText \"1000\"", Host.Line(second, "GoldText"));
+        Assert.Equal("DiamondText \"25\"", Host.Line(second, "DiamondText"));
+        Assert.Equal("XPText \"1\"", Host.Line(second, "XPText"));
+        Assert.Contains("[car D1.5 A/T", Host.Line(second, "UserCar"));
+        Assert.Equal(54, Host.Count(second, "unlock [button]") + Host.Count(second, "select [button]"));
+        Assert.Equal(6, Host.Count(second, "Info \""));
+        Assert.Equal(54, Host.Count(second, "Label \"Race "));
+        Assert.Equal(2, Host.Count(second, "ProgressText"));
+    }
+}
