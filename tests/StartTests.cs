@@ -17,7 +17,8 @@ public class StartTests
 
         string second = Host.Run(prefs, @"
         wait 5
-        show PanelMenu");
+        show PanelMenu
+        show UserCar");
         Assert.DoesNotContain("StartGame", second);
         Assert.DoesNotContain("Exception", second);
         Assert.Equal("GoldText \"1000\"", Host.Line(second, "GoldText"));
