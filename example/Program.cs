@@ -47,8 +47,15 @@ public static class Program
             {
                 if (commands.TryTake(out string line))
                 {
-                    if (!Run(line.Trim()))
-                        break;
+                    try
+                    {
+                        if (!Run(line.Trim()))
+                            break;
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("Exception: " + e);
+                    }
                 }
                 else if (commands.IsCompleted)
                     break;
@@ -169,14 +176,23 @@ public static class Program
                 yield return g;
     }
 
-    /// <summary>A name anywhere in the scene (active objects first), then a path of child names.</summary>
+    /// <summary>
+    /// A name anywhere in the scene (active objects first), then a path of child names; NAME[N]
+    /// is the Nth child of that name, from 0.
+    /// </summary>
     static GameObject Find(string path)
     {
         string[] parts = path.Split('/');
         GameObject first = Engine.Roots.SelectMany(All).Where(g => g.name == parts[0]).OrderBy(g => g.activeInHierarchy ? 0 : 1).FirstOrDefault();
         Transform t = first?.transform;
         foreach (string part in parts.Skip(1))
-            t = t?.Find(part);
+        {
+            int open = part.IndexOf('[');
+            if (open < 0 || t == null)
+                t = t?.Find(part);
+            else
+                t = t.Cast<Transform>().Where(c => c.name == part.Substring(0, open)).ElementAtOrDefault(int.Parse(part.Substring(open + 1).TrimEnd(']')));
+        }
         return t?.gameObject;
     }
 

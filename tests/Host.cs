@@ -46,6 +46,17 @@ public static class Host
         return file;
     }
 
+    /// <summary>Saved prefs for a drawn challenge pair whose day is not over.</summary>
+    public static Dictionary<string, object> Pair(Challenges.Challenge first, Challenges.Challenge second)
+    {
+        return new Dictionary<string, object>
+        {
+            { "challenge0", JsonUtility.ToJson(first) },
+            { "challenge1", JsonUtility.ToJson(second) },
+            { "lastdate", DateTime.Now.AddHours(20).ToString(System.Globalization.CultureInfo.InvariantCulture) },
+        };
+    }
+
     /// <summary>A save whose current car is the fastest one, so shifting in time wins against a low-level car.</summary>
     public static string FastCar(Action<UserData> setup = null, Dictionary<string, object> prefs = null)
     {
@@ -128,14 +139,14 @@ public static class Host
     /// </summary>
     public static string Race(params double[] shifts)
     {
-        var script = "click QuickGame\nswipe up\n";
+        var script = "wait 4\nclick QuickGame\nswipe up\n";
         double at = 0.05;
         foreach (double s in shifts)
         {
             script += "wait " + (s - at).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + "\nswipe up\n";
             at = s + 0.05;
         }
-        return script;
+        return script + "wait 11.5\n";
     }
 
     /// <summary>Shift times for the fastest car from the click on QuickGame: each at the red line.</summary>
