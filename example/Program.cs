@@ -137,8 +137,7 @@ public static class Program
                 Input.SetMouseButton(true);
                 foreach (IBeginDragHandler h in target.GetComponents<IBeginDragHandler>())
                     h.OnBeginDrag(data);
-                view.content.anchoredPosition += data.delta;
-                inputFrames.Enqueue(() => Input.SetMouseButton(true));
+                inputFrames.Enqueue(() => view.content.anchoredPosition += data.delta);
                 inputFrames.Enqueue(() =>
                 {
                     Input.SetMouseButton(false);
