@@ -55,4 +55,13 @@ public class ChallengeTests
         Assert.Equal(1, Host.Load(prefs).Amount(CurrencyTypes.DaysAfter));
         Assert.True(System.DateTime.Parse(Host.Pref(prefs, "lastdate"), System.Globalization.CultureInfo.InvariantCulture) > System.DateTime.Now.AddHours(23));
     }
+
+    [Fact]
+    public void AMinuteOfPlayCountsTowardThePlayChallenge()
+    {
+        string output = Host.Run(Host.Save(u => { }, Host.Pair(Made(Type.CompleteXQuickRaces, 5, 0), Made(Type.PlayGameForXMinutes, 5, 0))), @"
+        wait 63
+        show ProgressText1");
+        Assert.Equal("ProgressText1 \"%20\"", Host.Line(output, "ProgressText1"));
+    }
 }

@@ -157,7 +157,7 @@ namespace UnityEngine
             if (phase == "fixed" && c.yieldFixed >= fixedCount) return false;
             switch (c.waitFor)
             {
-                case WaitForSeconds _: return phase == "update" && Time.time >= c.resumeAt;
+                case WaitForSeconds _: return phase == "update" && Time.time + FrameSeconds / 2 >= c.resumeAt;
                 case WaitForFixedUpdate _: return phase == "fixed";
                 case WaitForEndOfFrame _: return phase == "end";
                 case Coroutine nested: return phase == "update" && (nested.done || nested.stopped);
