@@ -17,9 +17,8 @@ namespace Facebook.Unity
         string Error { get; }
         string RawResult { get; }
         IDictionary<string, object> ResultDictionary { get; }
-        bool Cancelled { get; }
     }
-    public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
+    public interface ILoginResult : IResult { }
     public interface IGraphResult : IResult { }
 
     class Result : ILoginResult, IGraphResult
@@ -27,8 +26,6 @@ namespace Facebook.Unity
         public string Error { get; set; }
         public string RawResult { get; set; } = "";
         public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
-        public bool Cancelled { get; set; }
-        public AccessToken AccessToken { get; set; }
     }
 
     public class AccessToken
@@ -54,10 +51,8 @@ namespace Facebook.Unity
         {
             string id = Environment.GetEnvironmentVariable("FB_USER_ID"), name = Environment.GetEnvironmentVariable("FB_USER_NAME");
             var result = new Result();
-            if (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(name))
-                result.Cancelled = true;
-            else
-                AccessToken.CurrentAccessToken = result.AccessToken = new AccessToken { UserId = id, Name = name, Permissions = new List<string>(permissions) };
+            if (!string.IsNullOrEmpty(id) && !string.IsNullOrEmpty(name))
+                AccessToken.CurrentAccessToken = new AccessToken { UserId = id, Name = name, Permissions = new List<string>(permissions) };
             callback?.Invoke(result);
         }
 

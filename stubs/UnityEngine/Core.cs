@@ -34,15 +34,12 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine(message); }
-        public static void LogError(object message) { Console.WriteLine(message); }
     }
 
     public enum KeyCode { None, Space, Return, Escape, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z }
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
     }
 
@@ -103,14 +100,10 @@ namespace UnityEngine
 
         static void Set(string key, object value) { Values[key] = value; Save(); }
         public static void Save() { File.WriteAllText(file, JsonConvert.SerializeObject(Values, Formatting.Indented)); }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out object v) ? Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture) : defaultValue; }
         public static float GetFloat(string key, float defaultValue = 0) { return Values.TryGetValue(key, out object v) ? Convert.ToSingle(v, System.Globalization.CultureInfo.InvariantCulture) : defaultValue; }
-        public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out object v) ? Convert.ToInt32(v) : defaultValue; }
         public static void SetString(string key, string value) { Set(key, value); }
         public static void SetFloat(string key, float value) { Set(key, value); }
-        public static void SetInt(string key, int value) { Set(key, value); }
     }
 
     /// <summary>Public and [SerializeField] fields only: no properties, no [NonSerialized].</summary>
@@ -203,10 +196,8 @@ namespace UnityEngine
     {
         public float volume = 1;
         public AudioClip clip;
-        public float spatialBlend;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1) { }
     }
 
@@ -228,7 +219,6 @@ namespace UnityEngine
     public class SpriteRenderer : Behaviour
     {
         public Sprite sprite;
-        public Color color = Color.white;
     }
 
     public class Camera : Behaviour

@@ -97,7 +97,6 @@ namespace UnityEngine
         internal bool activeSelfValue = true;
         public Transform transform { get; private set; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
@@ -134,7 +133,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) { return components.FirstOrDefault(c => type.IsInstanceOfType(c)); }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.FindInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return transform.GetComponentInParent<T>(); }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
@@ -160,7 +158,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return go; } internal set { go = value; } }
         public Transform transform { get { return go.transform; } }
         public override string name { get { return go.name; } set { go.name = value; } }
-        public string tag = "Untagged";
         public T GetComponent<T>() { return go.GetComponent<T>(); }
         public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T[] GetComponents<T>() { return go.GetComponents<T>(); }
@@ -196,7 +193,6 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
     }
 
     public class Transform : Component, IEnumerable
@@ -205,7 +201,6 @@ namespace UnityEngine
         Transform _parent;
         public Vector3 localPosition;
         public Quaternion rotation = Quaternion.identity;
-        public Vector3 localScale = Vector3.one;
 
         public Transform parent { get { return _parent; } set { SetParent(value); } }
         public Vector3 position
@@ -213,13 +208,10 @@ namespace UnityEngine
             get { return _parent == null ? localPosition : _parent.position + localPosition; }
             set { localPosition = _parent == null ? value : value - _parent.position; }
         }
-        public Quaternion localRotation { get { return rotation; } set { rotation = value; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
-        public int GetSiblingIndex() { return _parent == null ? Engine.roots.IndexOf(this) : _parent.children.IndexOf(this); }
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
         public Vector3 InverseTransformPoint(Vector3 point) { return point - position; }
-        public Vector3 TransformPoint(Vector3 point) { return point + position; }
 
         public void SetParent(Transform parent, bool worldPositionStays = false)
         {
@@ -247,7 +239,6 @@ namespace UnityEngine
         {
             localPosition = other.localPosition;
             rotation = other.rotation;
-            localScale = other.localScale;
         }
 
         internal T FindInChildren<T>(bool includeInactive) { return GetComponentInChildrenOf<T>(this, includeInactive); }
@@ -277,7 +268,6 @@ namespace UnityEngine
             get { return localPosition; }
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
-        public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
 
         /// <summary>Bottom left, top left, top right, bottom right.</summary>
         public void GetWorldCorners(Vector3[] corners)

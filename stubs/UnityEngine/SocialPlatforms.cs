@@ -24,7 +24,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SocialPlatforms
 {
-    public interface ILocalUser { string userName { get; } bool authenticated { get; } }
+    public interface ILocalUser { }
     public interface IAchievement { string id { get; set; } double percentCompleted { get; set; } }
     public interface ILeaderboard { string id { get; set; } }
 
@@ -43,7 +43,7 @@ namespace UnityEngine.SocialPlatforms
 
     public class Local : ISocialPlatform
     {
-        class User : ILocalUser { public string userName { get { return "Player"; } } public bool authenticated { get; set; } }
+        class User : ILocalUser { public bool authenticated; }
         class Achievement : IAchievement { public string id { get; set; } public double percentCompleted { get; set; } }
         class Leaderboard : ILeaderboard { public string id { get; set; } }
 

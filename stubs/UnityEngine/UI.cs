@@ -18,7 +18,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { calls.Add(call); }
         public void RemoveListener(UnityAction call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke() { foreach (UnityAction c in calls.ToList()) c(); }
     }
 
@@ -27,23 +26,20 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { calls.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in calls.ToList()) c(arg0); }
     }
 }
 
 namespace UnityEngine.EventSystems
 {
-    public class BaseEventData { }
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
         public Vector2 delta;
         public PointerEventData(EventSystem eventSystem) { }
     }
 
-    public interface IEventSystemHandler { }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IBeginDragHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IEndDragHandler { void OnEndDrag(PointerEventData eventData); }
 
     public class EventSystem : MonoBehaviour
     {
@@ -107,10 +103,7 @@ namespace UnityEngine.UI
         public RectTransform content;
     }
 
-    public class LayoutElement : MonoBehaviour
-    {
-        public float preferredWidth = -1, preferredHeight = -1;
-    }
+    public class LayoutElement : MonoBehaviour { }
 
     public class ContentSizeFitter : MonoBehaviour { }
 

@@ -12,7 +12,6 @@ namespace Valvizo.Messages
 {
     public class P2PMessage
     {
-        public string sender;
         public string message;
     }
 }
@@ -121,7 +120,7 @@ namespace Valvizo
                         break;
                     case "MSG":
                         int tab = rest.IndexOf('\t');
-                        OnRelayMessage?.Invoke(new Messages.P2PMessage { sender = rest.Substring(0, tab), message = rest.Substring(tab + 1) });
+                        OnRelayMessage?.Invoke(new Messages.P2PMessage { message = rest.Substring(tab + 1) });
                         break;
                     case "LOGGED_OUT":
                         IsInLobby = false;
