@@ -190,7 +190,7 @@ public class Career
     }
     private static void StartCareerRace(string Id, int Level)
     {
-        Active = true;
+        Active = Level <= UserData.User._Records.Career;
         CurrentLevel = Level;
 
         // Only races up to the current one can start.

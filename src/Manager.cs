@@ -738,6 +738,7 @@ public class Manager : MonoBehaviour
 		Career.Active = false;
 		if (WinnerIsUser)
 			UserWin?.Invoke();
+		UserWin = null;
 		RewardPayout = _RewardPayout;
 		ScreenManager.Instance.PayoutCoin.SetActive(_PayoutType == CostType.Gold);
 		ScreenManager.Instance.PayoutDiamond.SetActive(_PayoutType == CostType.Diamond);

@@ -46,4 +46,14 @@ public class CareerTests
         Assert.Equal(1, saved._Records.Career);
         Assert.Equal(30, saved.Amount(UserData.CurrencyTypes.Diamond));
     }
+
+    [Fact]
+    public void ALockedRaceStartsNothingAndLeavesTheNextQuickRacesPayout()
+    {
+        string prefs = Host.FastCar();
+        string output = Host.Run(prefs, Host.Race(Host.FastShifts).Replace("wait 4\n", "wait 4\nclick careerHolder/Race[3]\nwait 0.5\n") + "show Payout");
+        Assert.Equal(1, Host.Count(output, "StartGame("));
+        Assert.Equal("Payout \"500 COINS\"", Host.Line(output, "Payout"));
+        Assert.Equal(0, Host.Load(prefs)._Records.Career);
+    }
 }

@@ -6,8 +6,10 @@ public class RaceTests
     [Fact]
     public void QuickRaceWonByShiftingAtTheRedLinePays500()
     {
-        string prefs = Host.FastCar(u => { }, Host.Pair(new Challenges.Challenge(Type.CompleteXQuickRaces, 5), new Challenges.Challenge(Type.XPerfectShifts, 10)));
-        string output = Host.Run(prefs, Host.Race(Host.FastShifts).Replace("wait 1.28", "show PowerShift\nwait 1.28") + @"
+        var prefsData = Host.Pair(new Challenges.Challenge(Type.CompleteXQuickRaces, 5), new Challenges.Challenge(Type.XPerfectShifts, 10));
+        prefsData["achievements"] = "{\"saved\":[{\"type\":1,\"count\":4}]}";
+        string prefs = Host.FastCar(u => { }, prefsData);
+        string output = Host.Run(prefs, Host.Race(Host.FastShifts).Replace("wait 1.28", "show PowerShift\nwait 1.28").Replace("wait 11.5", "wait 5\nshow FireworkColorful\nwait 6.5") + @"
         show PanelRaceFinished
         click Collect
         wait 2
@@ -21,6 +23,8 @@ public class RaceTests
         Assert.Equal("ProgressText0 \"%20\"", Host.Line(output, "ProgressText0"));
         Assert.Matches("^ProgressText1 \"%[1-4]0\"$", Host.Line(output, "ProgressText1"));
         Assert.Contains("Achievement reported: ACHIEVEMENT_ID_WIN_1ST_RACE 100%", output);
+        Assert.Contains("Achievement reported: ACHIEVEMENT_ID_WIN_5_RACES 100%", output);
+        Assert.StartsWith("FireworkColorful", Host.Line(output, "FireworkColorful"));
         UserData saved = Host.Load(prefs);
         Assert.Equal(25, saved.Amount(UserData.CurrencyTypes.XP));
         Assert.Equal(1, saved._Records.Won);
