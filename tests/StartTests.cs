@@ -7,12 +7,27 @@ public class StartTests
     {
         string prefs = Host.Save();
         string first = Host.Run(prefs, @"
-        wait 6
+        wait 4
+        swipe up
+        wait 2
         show PlayerCar
-        show AssetLoadFill");
+        show AssetLoadFill
+        wait 1.5
+        swipe up
+        wait 1.4
+        swipe up
+        wait 1.4
+        swipe up
+        wait 2
+        swipe up
+        wait 14
+        click Collect
+        wait 1
+        show NotificationHeader");
         Assert.Contains("LoginResult (): True", first);
         Assert.Contains("StartGame(): AI", first);
         Assert.Contains("[car J3.2 E/G", Host.Line(first, "PlayerCar"));
+        Assert.Equal("NotificationHeader \"WELCOME\"", Host.Line(first, "NotificationHeader"));
         Assert.Matches(@"^AssetLoadFill \[image( fill=1)?\]$", Host.Line(first, "AssetLoadFill"));
 
         string second = Host.Run(prefs, @"
