@@ -11,6 +11,8 @@ public class StartTests
         swipe up
         wait 2
         show PlayerCar
+        show GoldText
+        show DiamondText
         show AssetLoadFill
         wait 1.5
         swipe up
@@ -36,8 +38,9 @@ public class StartTests
         show UserCar");
         Assert.DoesNotContain("StartGame", second);
         Assert.DoesNotContain("Exception", second);
-        Assert.Equal("GoldText \"1000\"", Host.Line(second, "GoldText"));
-        Assert.Equal("DiamondText \"25\"", Host.Line(second, "DiamondText"));
+        Assert.Equal("GoldText \"1000\"", Host.Line(first, "GoldText"));
+        Assert.Equal("DiamondText \"25\"", Host.Line(first, "DiamondText"));
+        Assert.Equal("GoldText \"1500\"", Host.Line(second, "GoldText"));
         Assert.Equal("XPText \"1\"", Host.Line(second, "XPText"));
         Assert.Contains("[car D1.5 A/T", Host.Line(second, "UserCar"));
         Assert.Equal(54, Host.Count(second, "unlock [button]") + Host.Count(second, "select [button]"));
