@@ -189,7 +189,7 @@ public static class Scene
         screen.facebookLogout = Press("facebookLogout", menu);
         screen.facebookLogout.gameObject.SetActive(false);
         screen.NoAdCoins = Make("NoAdCoins", menu);
-        screen.RemoveAdsAnimator = Make("RemoveAds", menu).AddComponent<Animator>();
+        screen.RemoveAdsAnimator = Make("RemoveAdsAnimator", menu).AddComponent<Animator>();
         screen.Gesture_Coins = Hidden("Gesture_Coins", menu);
         screen.Gesture_Gems = Hidden("Gesture_Gems", menu);
         Press("WatchVideo", menu, ads.ShowVideoForReward);
@@ -281,7 +281,7 @@ public static class Scene
         alert.points = new[] { new Sprite { name = "low" }, new Sprite { name = "good" }, new Sprite { name = "best" }, new Sprite { name = "high" } };
         Set(alert, "pointImage", Picture("ShiftBand", alert.transform));
         screen.GameCounter = Make("GameCounter", game, typeof(Visibility)).AddComponent<Counter>();
-        screen.GameCounter.counterText = Label("CounterText", screen.GameCounter.transform);
+        screen.GameCounter.counterText = Label("counterText", screen.GameCounter.transform);
         screen.GameCounter.animator = screen.GameCounter.gameObject.AddComponent<Animator>();
         screen.GameCounter.horn = screen.GameCounter.gameObject.AddComponent<AudioSource>();
         screen.PowerShift = Panel("PowerShift", game);
@@ -302,7 +302,7 @@ public static class Scene
         screen.Payout = Counting("Payout", results, true);
         screen.PayoutCoin = Make("PayoutCoin", results);
         screen.PayoutDiamond = Make("PayoutDiamond", results);
-        screen.PayoutButton = Press("BoostPayout", results, () => Advertisements.Instance.ShowRewardedAd()).gameObject;
+        screen.PayoutButton = Press("PayoutButton", results, () => Advertisements.Instance.ShowRewardedAd()).gameObject;
         Press("Collect", results, manager.GetReward, manager.BackToMenu);
         Press("BackToMenu", results, manager.BackToMenu);
         screen.UserRematch = Press("UserRematch", results);
@@ -321,7 +321,7 @@ public static class Scene
 
         // Notices and shop.
         screen.PanelNotification = Panel("PanelNotification", root);
-        screen.NotificationHeaderText = Label("NotificationHeader", screen.PanelNotification.transform);
+        screen.NotificationHeaderText = Label("NotificationHeaderText", screen.PanelNotification.transform);
         screen.NotificationText = Label("NotificationText", screen.PanelNotification.transform);
         Press("NotifOk", screen.PanelNotification.transform, screen.NotifOk);
         Press("NotifClose", screen.PanelNotification.transform, screen.NotifClose);

@@ -31,7 +31,7 @@ public class ChallengeTests
         Assert.Contains("ProgressText1 \"%50\"", output);
         Assert.Matches("^CounterText \"(19|20):", Host.Line(output, "CounterText"));
         Assert.Equal("ChallengesCompleted \"1\"", Host.Line(output, "ChallengesCompleted"));
-        Assert.Equal("NotificationHeader \"A GREAT JOB\"", Host.Line(output, "NotificationHeader"));
+        Assert.Equal("NotificationHeaderText \"A GREAT JOB\"", Host.Line(output, "NotificationHeaderText"));
         Assert.Contains("You have earned 200 Coins & 20 Gems.", output);
         UserData saved = Host.Load(prefs);
         Assert.Equal(3000 - 800 - 1000 + 200, saved.Amount(CurrencyTypes.Gold));

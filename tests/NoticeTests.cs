@@ -12,11 +12,11 @@ public class NoticeTests
         wait 4
         click L1.5 GK/unlock
         wait 0.2
-        show NotificationHeader
+        show NotificationHeaderText
         click NotifClose
         wait 0.2
         show PanelNotification");
-        Assert.Equal("NotificationHeader \"A GREAT JOB\"", Host.Line(output, "NotificationHeader"));
+        Assert.Equal("NotificationHeaderText \"A GREAT JOB\"", Host.Line(output, "NotificationHeaderText"));
         Assert.Null(Host.Line(output.Split("> click NotifClose")[1], "PanelNotification"));
         Assert.DoesNotContain("Store:", output);
     }

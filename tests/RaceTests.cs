@@ -51,7 +51,7 @@ public class RaceTests
         Assert.Equal("MatchResultLose", Host.Line(output, "MatchResultLose"));
         Assert.EndsWith("#FF0000", Host.Line(output, "FinishTimeUser"));
         Assert.Equal("Payout \"25 COINS\"", Host.Line(output, "Payout"));
-        Assert.Null(Host.Line(output, "BoostPayout"));
+        Assert.Null(Host.Line(output, "PayoutButton"));
         UserData saved = Host.Load(prefs);
         Assert.Equal(1025, saved.Amount(UserData.CurrencyTypes.Gold));
         Assert.Equal(1, saved._Records.Lose);
@@ -62,7 +62,7 @@ public class RaceTests
     {
         string prefs = Host.FastCar();
         string output = Host.Run(prefs, Host.Race(Host.FastShifts) + @"
-        click BoostPayout
+        click PayoutButton
         wait 1
         show Payout
         click Collect
@@ -80,7 +80,7 @@ public class RaceTests
         show PanelNotification
         show XPText
         show ChallengeCoinReward");
-        Assert.Equal("NotificationHeader \"LEVEL UP\"", Host.Line(output, "NotificationHeader"));
+        Assert.Equal("NotificationHeaderText \"LEVEL UP\"", Host.Line(output, "NotificationHeaderText"));
         Assert.Equal("XPText \"2\"", Host.Line(output, "XPText"));
         Assert.Equal("ChallengeCoinReward \"210\"", Host.Line(output, "ChallengeCoinReward"));
         UserData saved = Host.Load(prefs);

@@ -12,15 +12,15 @@ public class SpecialTests
         string race = Host.Race(Host.FastShifts) + Collect;
         string output = Host.Run(prefs, race + race + race + @"
         show PanelNotification
-        show RemoveAds
+        show RemoveAdsAnimator
         click NotifOk
         wait 8
-        show RemoveAds");
-        Assert.Equal(1, Host.Count(output, "NotificationHeader"));
-        Assert.Equal("NotificationHeader \"COIN SPECIAL\"", Host.Line(output, "NotificationHeader"));
-        string[] prompts = output.Split("> show RemoveAds");
-        Assert.Equal("RemoveAds [animator Appear]", Host.Line(prompts[1], "RemoveAds"));
-        Assert.Equal("RemoveAds [animator Disappear]", Host.Line(prompts[2], "RemoveAds"));
+        show RemoveAdsAnimator");
+        Assert.Equal(1, Host.Count(output, "NotificationHeaderText"));
+        Assert.Equal("NotificationHeaderText \"COIN SPECIAL\"", Host.Line(output, "NotificationHeaderText"));
+        string[] prompts = output.Split("> show RemoveAdsAnimator");
+        Assert.Equal("RemoveAdsAnimator [animator Appear]", Host.Line(prompts[1], "RemoveAdsAnimator"));
+        Assert.Equal("RemoveAdsAnimator [animator Disappear]", Host.Line(prompts[2], "RemoveAdsAnimator"));
         Assert.Contains("Store: purchase p2r16000coins unpaid", output);
         UserData saved = Host.Load(prefs);
         Assert.Equal(1000 + 3 * 500, saved.Amount(CurrencyTypes.Gold));
@@ -35,11 +35,11 @@ public class SpecialTests
             u._TenMatchType = TenMatchType.VideoAd;
         });
         string output = Host.Run(prefs, Host.Race(Host.FastShifts) + Collect + @"
-        show NotificationHeader
+        show NotificationHeaderText
         click NotifOk
         wait 1
         show PanelNotification");
-        Assert.Equal("NotificationHeader \"VIDEO DEAL\"", Host.Line(output, "NotificationHeader"));
+        Assert.Equal("NotificationHeaderText \"VIDEO DEAL\"", Host.Line(output, "NotificationHeaderText"));
         Assert.Null(Host.Line(output.Split("> click NotifOk")[1], "PanelNotification"));
         UserData saved = Host.Load(prefs);
         Assert.Equal(1000 + 500 + 250, saved.Amount(CurrencyTypes.Gold));

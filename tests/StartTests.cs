@@ -25,11 +25,11 @@ public class StartTests
         wait 14
         click Collect
         wait 1
-        show NotificationHeader");
+        show NotificationHeaderText");
         Assert.Contains("LoginResult (): True", first);
         Assert.Contains("StartGame(): AI", first);
         Assert.Contains("[car J3.2 E/G", Host.Line(first, "PlayerCar"));
-        Assert.Equal("NotificationHeader \"WELCOME\"", Host.Line(first, "NotificationHeader"));
+        Assert.Equal("NotificationHeaderText \"WELCOME\"", Host.Line(first, "NotificationHeaderText"));
         Assert.Matches(@"^AssetLoadFill \[image( fill=1)?\]$", Host.Line(first, "AssetLoadFill"));
 
         string second = Host.Run(prefs, @"
