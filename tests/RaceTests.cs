@@ -43,11 +43,17 @@ public class RaceTests
         wait 0.2
         show CurrentGear
         swipe up
-        wait 30
+        wait 4
+        show PanelGame
+        wait 26
         show PanelRaceFinished
         click Collect
         wait 1");
-        Assert.Equal("CurrentGear \"N\"", Host.Line(output, "CurrentGear"));
+        string[] hud = output.Split("> show PanelGame");
+        Assert.Equal("CurrentGear \"N\"", Host.Line(hud[0], "CurrentGear"));
+        Assert.Equal("CurrentGear \"1\"", Host.Line(hud[1], "CurrentGear"));
+        Assert.Equal("RPMPointer [rotation -90]", Host.Line(hud[1], "RPMPointer"));
+        Assert.Equal("ShiftBand [image high]", Host.Line(hud[1], "ShiftBand"));
         Assert.Equal("MatchResultLose", Host.Line(output, "MatchResultLose"));
         Assert.EndsWith("#FF0000", Host.Line(output, "FinishTimeUser"));
         Assert.Equal("Payout \"25 COINS\"", Host.Line(output, "Payout"));
