@@ -228,10 +228,10 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
-        public static void ForceUpdateCanvases() { Layout(true); }
+        public static void ForceUpdateCanvases() { Layout(); }
 
         /// <summary>Lays out the active, enabled grids.</summary>
-        internal static void Layout(bool force)
+        internal static void Layout()
         {
             foreach (GameObject root in Engine.Roots)
                 Grids(root.transform);

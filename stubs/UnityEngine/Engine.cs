@@ -213,7 +213,7 @@ namespace UnityEngine
             Each("Update");
             Resume("update");
             Each("LateUpdate");
-            Canvas.Layout(false);
+            Canvas.Layout();
             Resume("end");
             foreach (Object o in destroyQueue.ToList()) Remove(o);
             destroyQueue.Clear();
