@@ -59,6 +59,8 @@ public class Advertisements : MonoBehaviour
             var options = new ShowOptions { resultCallback = HandleShowResult };
             Advertisement.Show("rewardedVideo", options);
         }
+        else
+            OnVideoWatched = null;
     }
 
     private void HandleShowResult(ShowResult result)
@@ -73,8 +75,8 @@ public class Advertisements : MonoBehaviour
             case ShowResult.Failed:
                 break;
         }
-        // Cleared after every result, so a handler added for one video runs at most once, and a
-        // skipped or failed video drops it without paying out.
+        // Cleared after every result, and when no video is ready, so a handler added for one video
+        // runs at most once, and a skipped, failed or unshown video drops it without paying out.
         OnVideoWatched = null;
     }
 
