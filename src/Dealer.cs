@@ -122,6 +122,7 @@ public class Dealer
         }
 
         Update();
+        Manager.Instance._UserData.Save();
     }
 
 	public static void Update()
