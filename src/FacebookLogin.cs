@@ -35,8 +35,14 @@ public class FacebookLogin : MonoBehaviour
     static void UserResult(Facebook.Unity.IGraphResult userResult)
     {
         message += userResult.RawResult;
-        // The Graph call asks for id and name, so "name" is expected in the dictionary.
-        FacebookName = (string)userResult.ResultDictionary["name"];
+        // The Graph call asks for id and name; a failed call has no "name" and changes nothing.
+        object name = null;
+        if (userResult.ResultDictionary == null || !userResult.ResultDictionary.TryGetValue("name", out name))
+        {
+            message += userResult.Error;
+            return;
+        }
+        FacebookName = (string)name;
         message += "Facebook name came: " + FacebookName + " sending to the opponent.";
         OnLogin();
 
