@@ -31,6 +31,7 @@ public class OnPositionChange : MonoBehaviour
                 // re-enabled.
                 enabled = false;
             }
+            IsTouched = false;
         }
     }
 }

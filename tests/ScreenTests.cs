@@ -46,6 +46,9 @@ public class ScreenTests
         show LoadingText
         wait 4
         show GoldText
+        drag DealerView 0
+        click SnapToCurrentCar
+        wait 0.3
         show SwipeHint
         drag DealerView -600
         wait 0.3
