@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.GameCenter;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 public class SocialInterface : MonoBehaviour
 {
@@ -165,10 +166,10 @@ public class SocialInterface : MonoBehaviour
         }
         target.count++;
 
-        // The goal is the digits in the enum name: Win10Races reaches 10, Unlock5Cars reaches 5.
-        // The name must contain digits or int.Parse throws. Equality means the report is sent only
-        // once, at the moment the count hits the goal.
-        if(int.Parse(new string(target.type.ToString().Where(char.IsDigit).ToArray())) == target.count)
+        // The goal is the last number in the enum name: Win10Races reaches 10, B16EFOnlineWinsx5
+        // reaches 5. The name must contain digits or int.Parse throws. The report is sent again on
+        // each count past the goal, so one that failed is retried.
+        if(int.Parse(Regex.Match(target.type.ToString(), @"\d+", RegexOptions.RightToLeft).Value) <= target.count)
         {
             ProgressAchievement(target.type);
         }

@@ -109,7 +109,7 @@ public class OnlineTests
     [Fact]
     public void WithNoOpponentIn15SecondsABotIsRacedUnderOnlineRules()
     {
-        string prefs = Host.FastCar();
+        string prefs = Host.FastCar(u => { }, new Dictionary<string, object> { { "achievements", "{\"saved\":[{\"type\":0,\"count\":1},{\"type\":18,\"count\":4}]}" } });
         string output = Host.Run(prefs, string.Format(Find, "solo").Replace("wait 9", "wait 2\nshow PanelWaiting\nwait 16.5") + @"
         show OnlineUsername
         wait 3" + Fast + "\nshow PanelRaceFinished");
@@ -119,6 +119,8 @@ public class OnlineTests
         Assert.Contains(Host.Line(output, "Name").Split('"')[1], CarData.BotList);
         Assert.Equal("MatchResultWin", Host.Line(output, "MatchResultWin"));
         Assert.Equal("Payout \"5 GEMS\"", Host.Line(output, "Payout"));
+        Assert.Contains("Achievement reported: ACHIEVEMENT_ID_J40UA_ONLINE_RACES_X_5 100%", output);
+        Assert.Contains("Achievement reported: ACHIEVEMENT_ID_WIN_1ST_RACE 100%", output);
         UserData saved = Host.Load(prefs);
         Assert.Equal(1, saved._Records.WonOnline);
         Assert.Equal(24, saved.Amount(CurrencyTypes.Diamond));
