@@ -116,7 +116,7 @@ public class Challenges : MonoBehaviour
         // Stored deadline minus now, so a positive span is time still left. With no saved date the
         // default parses to a time just before now, so a first launch generates a pair at once.
         System.TimeSpan LastTime = DateTime.Parse(PlayerPrefs.GetString("lastdate",System.DateTime.Now.ToString())) - System.DateTime.Now;
-        if (LastTime.Hours >= 24 || LastTime.TotalSeconds <= 0)
+        if (LastTime.TotalHours >= 24 || LastTime.TotalSeconds <= 0)
         {
             Generate();
             if(LastTime.TotalSeconds <= 0)

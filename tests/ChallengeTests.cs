@@ -40,11 +40,13 @@ public class ChallengeTests
         Assert.Equal(1, saved.Amount(CurrencyTypes.Challenge));
     }
 
-    [Fact]
-    public void ANewDayDrawsANewPairAndCountsADay()
+    [Theory]
+    [InlineData(-1, 1)]
+    [InlineData(48 * 60, 0)]
+    public void ANewDayOrADeadlineMoreThanADayAheadDrawsANewPair(int minutesLeft, int days)
     {
         Dictionary<string, object> pair = Host.Pair(Made(Type.CompleteXQuickRaces, 5, 3), Made(Type.UnlockXCars, 2, 1));
-        pair["lastdate"] = System.DateTime.Now.AddMinutes(-1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        pair["lastdate"] = System.DateTime.Now.AddMinutes(minutesLeft).ToString(System.Globalization.CultureInfo.InvariantCulture);
         string prefs = Host.Save(u => { }, pair);
         string output = Host.Run(prefs, @"
         wait 4
@@ -52,7 +54,7 @@ public class ChallengeTests
         Assert.Equal("ProgressText0 \"%0\"", Host.Line(output, "ProgressText0"));
         Assert.Equal("ProgressText1 \"%0\"", Host.Line(output, "ProgressText1"));
         Assert.Matches("^Challenge0 \"(WIN|COMPLETE) ", Host.Line(output, "Challenge0"));
-        Assert.Equal(1, Host.Load(prefs).Amount(CurrencyTypes.DaysAfter));
+        Assert.Equal(days, Host.Load(prefs).Amount(CurrencyTypes.DaysAfter));
         Assert.True(System.DateTime.Parse(Host.Pref(prefs, "lastdate"), System.Globalization.CultureInfo.InvariantCulture) > System.DateTime.Now.AddHours(23));
     }
 
