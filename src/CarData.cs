@@ -186,10 +186,12 @@ public class CarData : MonoBehaviour
         yield return www.SendWebRequest();
         // The file text is used as the host exactly as read.
         Valvizo.Network.Host = www.downloadHandler.text;
+        www.Dispose();
 
         www = UnityWebRequest.Get(prefix + Application.streamingAssetsPath + "/cardata.json");
         yield return www.SendWebRequest();
         CData = JsonUtility.FromJson<Data>(www.downloadHandler.text);
+        www.Dispose();
 
         ScreenManager.Instance.AssetLoadFill.fillAmount = 0.1f;
         // 0.1 marks the two data files, and the remaining 0.9 is shared across three sprites per
@@ -309,6 +311,9 @@ public class CarData : MonoBehaviour
         ResourceRequest load = Resources.LoadAsync<RealisticEngineSound_mobile>("EngineSounds/" + car.Sound);
         yield return load;
 
+        // An earlier load for the same car may have finished first; its sound is replaced.
+        if (gameCar.EngineSound != null)
+            Destroy(gameCar.EngineSound.gameObject);
         gameCar.EngineSound = Instantiate((RealisticEngineSound_mobile)load.asset, gameCar.transform);
         gameCar.EngineSound.maxRPMLimit = car.Limiter;
         gameCar.EngineSound.spatialBlend = 1f;

@@ -259,13 +259,13 @@ public class Manager : MonoBehaviour
 		CurrentGameStatus = GameStatus.Counting;
 		ScreenManager.Instance.GameCounter.GetComponent<Visibility>().Open(true);
 		Debug.Log(ScreenManager.Instance.GameCounter.gameObject.activeSelf);
-		ScreenManager.Instance.GameCounter.counterFinish.AddListener(() => CountEnd());
+		ScreenManager.Instance.GameCounter.counterFinish.AddListener(CountEnd);
 		ScreenManager.Instance.GameCounter.SetCounter(5, this);
 	}
 
 	void CountEnd()
     {
-		ScreenManager.Instance.GameCounter.counterFinish.RemoveListener(()=> CountEnd());
+		ScreenManager.Instance.GameCounter.counterFinish.RemoveListener(CountEnd);
 		Debug.Log("Start Race!");
 		CurrentGameStatus = GameStatus.Started;
 		RaceStartTime = DateTime.Now;
@@ -556,8 +556,9 @@ public class Manager : MonoBehaviour
 		{
 			Debug.Log("Facebook image received.");
 			Texture2D texture = DownloadHandlerTexture.GetContent(webrequest);
-			ScreenManager.Instance.OnlineUsername.transform.Find("icon").GetComponent<Image>().sprite = Sprite.Create(texture, new Rect(0f, 0f, 32f, 32f), new Vector2(0.5f, 0.5f));
+			ScreenManager.Instance.OnlineUsername.transform.Find("icon").GetComponent<Image>().sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 		}
+		webrequest.Dispose();
 	}
 
 	public static void SendNetworkMessage(object networkmessage)

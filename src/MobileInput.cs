@@ -24,7 +24,7 @@ public class MobileInput : MonoBehaviour
             }
             Vector3 direction_of_touch = Input.GetTouch(0).position;
 
-            if(TouchTime > Time.time + 0.25f)
+            if(Time.time > TouchTime + 0.25f)
             {
                 IsTouching = false;
             }

@@ -21,12 +21,12 @@ public class TextThreeDot : MonoBehaviour
     IEnumerator Blink()
     {
         yield return new WaitForSeconds(step == 0 ? 0f : 0.3f);
+        if (step > 3)
+            step = 0;
         text.text = Message;
         for (int i = 0; i < step; i++)
             text.text += ".";
         step++;
-        if (step > 3)
-            step = 0;
         // Each pass starts its successor. The chain ends when the object is disabled.
         StartCoroutine(Blink());
     }

@@ -76,7 +76,7 @@ public class Upgrades : MonoBehaviour
     {
         var item = List[snap.CurrentIndex];
         int amount = item.Cost[UserData.User.CarList[UserData.User.CurrentCar].Items[snap.CurrentIndex].Level - 1];
-        if (amount > UserData.User.Currencies.Find((UserData.Currency x) => x.Type == item.currency).Amount)
+        if (amount > UserData.User.Currencies.Find((UserData.Currency x) => x.Type == item.currency).Amount && UserData.User.CarList[UserData.User.CurrentCar].Items[snap.CurrentIndex].Level < 7)
         {
             if (item.currency == UserData.CurrencyTypes.Diamond)
             {

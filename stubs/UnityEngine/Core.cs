@@ -178,7 +178,8 @@ namespace UnityEngine
 
     public class Texture2D : Object
     {
-        public Texture2D(int width, int height) { }
+        public int width, height;
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 
     public class GUISkin : Object { }

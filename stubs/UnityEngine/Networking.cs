@@ -16,11 +16,13 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : System.IDisposable
     {
         public string url { get; private set; }
         public string error { get; private set; }
         public DownloadHandler downloadHandler { get; private set; }
+
+        public void Dispose() { }
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest { url = uri, downloadHandler = new DownloadHandler() }; }
 
