@@ -36,13 +36,12 @@ public class FacebookLogin : MonoBehaviour
     {
         message += userResult.RawResult;
         // The Graph call asks for id and name; a failed call has no "name" and changes nothing.
-        object name = null;
-        if (userResult.ResultDictionary == null || !userResult.ResultDictionary.TryGetValue("name", out name))
+        if (userResult.ResultDictionary == null || !userResult.ResultDictionary.ContainsKey("name"))
         {
             message += userResult.Error;
             return;
         }
-        FacebookName = (string)name;
+        FacebookName = (string)userResult.ResultDictionary["name"];
         message += "Facebook name came: " + FacebookName + " sending to the opponent.";
         OnLogin();
 
