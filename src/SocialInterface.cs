@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.GameCenter;
-using System.Linq;
 using System.Text.RegularExpressions;
 
 public class SocialInterface : MonoBehaviour

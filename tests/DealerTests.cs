@@ -48,8 +48,9 @@ public class DealerTests
         Assert.Equal("cost \"2\"", Host.Line(output, "cost"));
         Assert.Equal("fill [image fill=0.33]", Host.Line(output, "fill"));
         Assert.Contains("select [button]", output.Split("> show L1.5 ZF\n")[1]);
-        Assert.Equal(1000, Host.Load(prefs).Amount(CurrencyTypes.Gold));
-        Assert.Contains("L1.5 Z/F", Host.Load(prefs).CarList.ConvertAll(c => c.CarId));
+        UserData saved = Host.Load(prefs);
+        Assert.Equal(1000, saved.Amount(CurrencyTypes.Gold));
+        Assert.Contains("L1.5 Z/F", saved.CarList.ConvertAll(c => c.CarId));
     }
 
     [Fact]
