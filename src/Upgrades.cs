@@ -45,12 +45,12 @@ public class Upgrades : MonoBehaviour
         {
             // Child 0 is the hidden template. Clones are appended after it, so clone i+1 belongs
             // to List[i].
-            Transform child = UnityEngine.Object.Instantiate(Holder.GetChild(0), Holder);
+            Transform child = Instantiate(Holder.GetChild(0), Holder);
             child.gameObject.SetActive(true);
             string type = List[index1].type.ToString();
             child.name = List[index1].type.ToString();
             
-            child.Find("Icon").GetComponent<Image>().sprite = UnityEngine.Resources.Load<Sprite>("Icons/" + type);
+            child.Find("Icon").GetComponent<Image>().sprite = Resources.Load<Sprite>("Icons/" + type);
             child.Find("Info").GetComponent<Text>().text = type;
             child.Find("gem").gameObject.SetActive(List[index1].currency == UserData.CurrencyTypes.Diamond);
             child.Find("coin").gameObject.SetActive(List[index1].currency == UserData.CurrencyTypes.Gold);
@@ -76,7 +76,7 @@ public class Upgrades : MonoBehaviour
     {
         var item = List[snap.CurrentIndex];
         int amount = item.Cost[UserData.User.CarList[UserData.User.CurrentCar].Items[snap.CurrentIndex].Level - 1];
-        if (amount > UserData.User.Currencies.Find((UserData.Currency x) => x.Type == item.currency).Amount && UserData.User.CarList[UserData.User.CurrentCar].Items[snap.CurrentIndex].Level < 7)
+        if (amount > UserData.User.Currencies.Find(x => x.Type == item.currency).Amount && UserData.User.CarList[UserData.User.CurrentCar].Items[snap.CurrentIndex].Level < 7)
         {
             if (item.currency == UserData.CurrencyTypes.Diamond)
             {
@@ -89,7 +89,7 @@ public class Upgrades : MonoBehaviour
         }
         else
         {
-            UnityEngine.Debug.Log(snap.CurrentIndex);
+            Debug.Log(snap.CurrentIndex);
             // IncreaseLevel returns false at level 7, so a maxed part costs nothing and grants no
             // XP or challenge progress.
             if (UserData.User.CarList[UserData.User.CurrentCar].Items[snap.CurrentIndex].IncreaseLevel())
@@ -101,7 +101,7 @@ public class Upgrades : MonoBehaviour
                 UpdateProgress();
                 Manager.Instance._UserData.Save();
                 // The integer Random.Range excludes its upper bound, so this picks clip 0, 1 or 2.
-                AudioSource.PlayClipAtPoint(SoundManager.Instance.InstallPart[UnityEngine.Random.Range(0, 3)], Camera.main.transform.position, SoundManager.CurrentSoundVolume);
+                AudioSource.PlayClipAtPoint(SoundManager.Instance.InstallPart[Random.Range(0, 3)], Camera.main.transform.position, SoundManager.CurrentSoundVolume);
             }
         }
     }
