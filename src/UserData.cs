@@ -102,7 +102,7 @@ public class UserData
                 if (Level <= 6)
                 {
                     ++Level;
-                    Level = UnityEngine.Mathf.Clamp(Level, 1, 7);
+                    Level = Mathf.Clamp(Level, 1, 7);
                     UserData.User.Save();
                     return true;
                 }
@@ -198,7 +198,7 @@ public class UserData
         if (Currencies.Find(x => x.Type == type) == null)
             Currencies.Add(new Currency(type, 0));
         if (type == CurrencyTypes.XP)
-            amount = UnityEngine.Mathf.RoundToInt(amount * 1f);
+            amount = Mathf.RoundToInt(amount * XPMod);
         Currencies.Find(x => x.Type == type).Amount += amount;
         if (OnCurrencyUpdate != null)
             OnCurrencyUpdate(type, Currencies.Find(x => x.Type == type).Amount);
@@ -208,7 +208,7 @@ public class UserData
         {
             AddCurrency(CurrencyTypes.Level, 1);
             // Level 2 gives 320 + (1500 − 1000) = 820. From level 3 on, the Max keeps it at 320.
-            Manager.Instance.Cars[0].AISkill = 320 + UnityEngine.Mathf.Max(1500 - Currencies.Find(x => x.Type == CurrencyTypes.Level).Amount * 500, 0);
+            Manager.Instance.Cars[0].AISkill = 320 + Mathf.Max(1500 - Currencies.Find(x => x.Type == CurrencyTypes.Level).Amount * 500, 0);
             ScreenManager.Instance.OnNotifOk = null;
             ScreenManager.Instance.ShowNotification("LEVEL UP", "You have leveled up. Your Payouts have increased. Keep up the good work.");
             Currencies.Find(x => x.Type == type).Amount = 0;
@@ -224,7 +224,7 @@ public class UserData
     /// <summary>
     /// For example, level 4 needs 4^1.5 × 100 = 800 XP.
     /// </summary>
-    public float NextLevel => UnityEngine.Mathf.Pow(Currencies.Find(x => x.Type == CurrencyTypes.Level).Amount, 1.5f) * 100f;
+    public float NextLevel => Mathf.Pow(Currencies.Find(x => x.Type == CurrencyTypes.Level).Amount, 1.5f) * 100f;
 
     public void Load()
     {
@@ -268,7 +268,7 @@ public class UserData
 
     public void Save()
     {
-        UnityEngine.Debug.Log("Save ()");
+        Debug.Log("Save ()");
         PlayerPrefs.SetString("uData", JsonUtility.ToJson(User));
     }
 
@@ -277,7 +277,7 @@ public class UserData
         // Notifications are deferred until the menu panel is active.
         while (!ScreenManager.Instance.PanelMenu.activeSelf)
         {
-            yield return new UnityEngine.WaitForEndOfFrame();
+            yield return new WaitForEndOfFrame();
         }
 
         if (IsTutorial)
