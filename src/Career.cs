@@ -94,21 +94,20 @@ public class Career
     {
         // Child 0 is a hidden template. Clones are appended after it, so race i sits at child i +
         // 1.
-        Transform _Source = ScreenManager.Instance.careerHolder.GetChild(0);
+        Transform template = ScreenManager.Instance.careerHolder.GetChild(0);
 
         int i = 0;
         foreach(Step s in CarList)
         {
-            Transform t = GameObject.Instantiate(_Source, ScreenManager.Instance.careerHolder);
+            Transform t = GameObject.Instantiate(template, ScreenManager.Instance.careerHolder);
             t.GetComponentInChildren<Text>().text = "Race " + (i + 1);
             t.gameObject.SetActive(true);
 
-            string _temp = s.Id;
-            // Copies are taken so that each listener keeps its own Id and index rather than the
-            // shared counter.
-            int _tempInteger = i;
+            // A copy is taken so that each listener keeps its own index rather than the shared
+            // counter.
+            int index = i;
 
-            t.GetComponentInChildren<Button>().onClick.AddListener(() => { StartCareerRace(_temp, _tempInteger); });
+            t.GetComponentInChildren<Button>().onClick.AddListener(() => { StartCareerRace(s.Id, index); });
 
             i++;
         }
@@ -119,17 +118,16 @@ public class Career
 
     private static void Update()
     {
-        bool locked;
+        bool unlocked;
         for(int i = 0;i < CarList.Length;i++)
         {
-            Transform _s = ScreenManager.Instance.careerHolder.GetChild(i + 1);
+            Transform race = ScreenManager.Instance.careerHolder.GetChild(i + 1);
 
-            // Here "locked" is true when a race can be played, which turns on the "unlocked"
-            // object. Races before Career are shown as achieved.
-            locked = i <= UserData.User._Records.Career;
-            _s.Find("unlocked").gameObject.SetActive(locked);
-            _s.Find("locked").gameObject.SetActive(!locked);
-            _s.Find("achieved").gameObject.SetActive(i < UserData.User._Records.Career);
+            // Races up to Career can be played, and races before it are shown as achieved.
+            unlocked = i <= UserData.User._Records.Career;
+            race.Find("unlocked").gameObject.SetActive(unlocked);
+            race.Find("locked").gameObject.SetActive(!unlocked);
+            race.Find("achieved").gameObject.SetActive(i < UserData.User._Records.Career);
         }
 
         SnapToCurrent();
@@ -137,14 +135,14 @@ public class Career
 
     private static void SnapToCurrent()
     {
-        RectTransform _s = ScreenManager.Instance.careerHolder.GetChild(UserData.User._Records.Career).GetComponent<RectTransform>();
+        RectTransform current = ScreenManager.Instance.careerHolder.GetChild(UserData.User._Records.Career).GetComponent<RectTransform>();
         // Layout is forced first so that child positions are current before they are measured.
         Canvas.ForceUpdateCanvases();
 
         // This is the holder offset that brings the child at index Career into view. x is kept as
         // is and 70 units of margin are added.
         anchoredPos = (Vector2)ScreenManager.Instance.carrerView.transform.InverseTransformPoint(ScreenManager.Instance.careerHolder.position)
-            - (Vector2)ScreenManager.Instance.carrerView.transform.InverseTransformPoint(_s.position);
+            - (Vector2)ScreenManager.Instance.carrerView.transform.InverseTransformPoint(current.position);
         anchoredPos.x = ScreenManager.Instance.careerHolder.anchoredPosition.x;
         anchoredPos += new Vector2(0, -70);
 
