@@ -23,7 +23,7 @@ public class ScrollSnap : MonoBehaviour, IBeginDragHandler, IEndDragHandler
         return list;
     }
 
-    public void Initiliaze()
+    public void Initialize()
     {
         SnapToIndex(0);
     }

@@ -57,7 +57,7 @@ public class Upgrades : MonoBehaviour
 
         }
         UpdateProgress();
-        snap.Initiliaze();
+        snap.Initialize();
     }
 
     public void UpdateProgress()
