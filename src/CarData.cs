@@ -137,14 +137,9 @@ public class CarData : MonoBehaviour
     {
         foreach (Car c in CData.CarList)
         {
-            float CarSpeedTemp;
-            float CarAccelTemp;
-            float CarMassTemp;
-
-
-            CarSpeedTemp = c.TopSpeed - 190;
-            CarAccelTemp = c.Acceleration - 2200;
-            CarMassTemp = c.Mass - 1200;
+            float speedDiff = c.TopSpeed - 190;
+            float accelerationDiff = c.Acceleration - 2200;
+            float massDiff = c.Mass - 1200;
 
             float mod = 0;
             for (int i = 0; i < c.GetGears.Count; i++)
@@ -152,11 +147,11 @@ public class CarData : MonoBehaviour
                 // The offset depends only on the car, so every gear shifts by the same amount. For
                 // TopSpeed 210 and Mass 1281 it is 20 / 5 + 81^0.25 = 4 + 3 = 7. For Mass 1119 the
                 // mass part is -3 instead.
-                mod = CarSpeedTemp / 5 + Mathf.Pow(Mathf.Abs(CarMassTemp), 0.25f) * (CarMassTemp > 0 ? 1 : -1);
+                mod = speedDiff / 5 + Mathf.Pow(Mathf.Abs(massDiff), 0.25f) * (massDiff > 0 ? 1 : -1);
 
                 c.GetGears[i].TopSpeed += mod;
                 // For Acceleration 2400 and Mass 1300, every gear gains 200 - 100 = 100 RPMPower.
-                c.GetGears[i].RPMPower += CarAccelTemp - CarMassTemp;
+                c.GetGears[i].RPMPower += accelerationDiff - massDiff;
 
                 // These floors keep heavy or slow cars at a top speed of at least 60 and an
                 // RPMPower of at least 800.
@@ -179,16 +174,15 @@ public class CarData : MonoBehaviour
         // no catalogue.
         CData = null;
 
-        string prefix = "";
         // UnityWebRequest is used because on some platforms streamingAssetsPath is a URL, not a
         // plain file path.
-        UnityWebRequest www = UnityWebRequest.Get(prefix + Application.streamingAssetsPath + "/serverip.txt");
+        UnityWebRequest www = UnityWebRequest.Get(Application.streamingAssetsPath + "/serverip.txt");
         yield return www.SendWebRequest();
         // The file text is used as the host exactly as read.
         Valvizo.Network.Host = www.downloadHandler.text;
         www.Dispose();
 
-        www = UnityWebRequest.Get(prefix + Application.streamingAssetsPath + "/cardata.json");
+        www = UnityWebRequest.Get(Application.streamingAssetsPath + "/cardata.json");
         yield return www.SendWebRequest();
         CData = JsonUtility.FromJson<Data>(www.downloadHandler.text);
         www.Dispose();
@@ -196,34 +190,28 @@ public class CarData : MonoBehaviour
         ScreenManager.Instance.AssetLoadFill.fillAmount = 0.1f;
         // 0.1 marks the two data files, and the remaining 0.9 is shared across three sprites per
         // car. With 10 cars, each sprite adds 0.03.
-        float cCount = 0.9f / (CData.CarList.Count * 3);
+        float fillPerSprite = 0.9f / (CData.CarList.Count * 3);
 
         foreach (Car c in CData.CarList)
         {
-            ResourceRequest load;
-            string SpriteName;
-
-            SpriteName = c.SpriteBody;
             // An unknown name leaves the sprite null.
-            load = Resources.LoadAsync<Sprite>("Sprites/" + SpriteName);
+            ResourceRequest load = Resources.LoadAsync<Sprite>("Sprites/" + c.SpriteBody);
             yield return load;
 
             c.Body = (Sprite)load.asset;
-            ScreenManager.Instance.AssetLoadFill.fillAmount += cCount;
+            ScreenManager.Instance.AssetLoadFill.fillAmount += fillPerSprite;
 
-            SpriteName = c.SpriteBack;
-            load = Resources.LoadAsync<Sprite>("Sprites/" + SpriteName);
+            load = Resources.LoadAsync<Sprite>("Sprites/" + c.SpriteBack);
             yield return load;
 
             c.Back = (Sprite)load.asset;
-            ScreenManager.Instance.AssetLoadFill.fillAmount += cCount;
+            ScreenManager.Instance.AssetLoadFill.fillAmount += fillPerSprite;
 
-            SpriteName = c.SpriteTire;
-            load = Resources.LoadAsync<Sprite>("Sprites/" + SpriteName);
+            load = Resources.LoadAsync<Sprite>("Sprites/" + c.SpriteTire);
             yield return load;
 
             c.Tire = (Sprite)load.asset;
-            ScreenManager.Instance.AssetLoadFill.fillAmount += cCount;
+            ScreenManager.Instance.AssetLoadFill.fillAmount += fillPerSprite;
         }
 
         // Gears are tuned before user data and upgrades load. IsLoaded is set last so others wait
@@ -244,41 +232,41 @@ public class CarData : MonoBehaviour
             Destroy(gameCar.EngineSound.gameObject);
         }
         // Find returns null for an unknown Id, and the lines below then dereference it.
-        Car CTemp = CData.CarList.Find(x => x.Id == Id);
+        Car car = CData.CarList.Find(x => x.Id == Id);
 
         // World cars use SpriteRenderers, while menu previews use UI Images.
         if (gameCar.RendererBack != null)
         {
-            gameCar.RendererBack.sprite = CTemp.Back;
-            gameCar.RendererBody.sprite = CTemp.Body;
-            gameCar.RendererTireBack.sprite = CTemp.Tire;
-            gameCar.RendererTireFront.sprite = CTemp.Tire;
+            gameCar.RendererBack.sprite = car.Back;
+            gameCar.RendererBody.sprite = car.Body;
+            gameCar.RendererTireBack.sprite = car.Tire;
+            gameCar.RendererTireFront.sprite = car.Tire;
         }
         else if (gameCar.ImageBack != null)
         {
-            gameCar.ImageBack.sprite = CTemp.Back;
-            gameCar.ImageBody.sprite = CTemp.Body;
-            gameCar.ImageTireBack.sprite = CTemp.Tire;
-            gameCar.ImageFireFront.sprite = CTemp.Tire;
+            gameCar.ImageBack.sprite = car.Back;
+            gameCar.ImageBody.sprite = car.Body;
+            gameCar.ImageTireBack.sprite = car.Tire;
+            gameCar.ImageFireFront.sprite = car.Tire;
         }
 
-        gameCar.CData = CTemp;
+        gameCar.CData = car;
 
         if (!DontSetPosition)
             gameCar.SetProperPosition(0f);
 
         // Wheels[0] is the rear wheel and Wheels[1] the front. tireMod scales both offsets
         // together.
-        gameCar.Wheels[0].transform.localPosition = CTemp.RearTire * tireMod;
-        gameCar.Wheels[1].transform.localPosition = CTemp.FrontTire * tireMod;
+        gameCar.Wheels[0].transform.localPosition = car.RearTire * tireMod;
+        gameCar.Wheels[1].transform.localPosition = car.FrontTire * tireMod;
 
         if (LoadSound)
-            Manager.Instance.StartCoroutine(LoadEngineSound(gameCar, CTemp));
+            Manager.Instance.StartCoroutine(LoadEngineSound(gameCar, car));
 
         // BWD and FWD keep a single smoke emitter on the driven tire, while AWD keeps two. Any
         // other Pull value leaves the emitters as they are.
         if (gameCar.GasParticle.Count > 0)
-            switch (CTemp.Pull)
+            switch (car.Pull)
             {
                 case "BWD":
                     gameCar.GasParticle[0].GetComponent<FollowTransform>().target = gameCar.RendererTireBack.transform;
