@@ -36,7 +36,7 @@ public class Challenges : MonoBehaviour
         }
     }
 
-    Dictionary<Challenge.Type, string> ChallengeIds = new Dictionary<Challenge.Type, string>()
+    Dictionary<Challenge.Type, string> ChallengeNames = new Dictionary<Challenge.Type, string>()
     {
         { Challenge.Type.WinXOnlineRaces,"WIN %1 ONLINE RACES"},
         { Challenge.Type.CompleteXOnlineRaces,"COMPLETE %1 ONLINE RACES"},
@@ -102,7 +102,7 @@ public class Challenges : MonoBehaviour
 
     public Text ChallengesCompleted;
 
-    private int GameCounter;
+    private int secondsPlayed;
 
     private Challenge[] _generated = new Challenge[2];
 
@@ -115,11 +115,11 @@ public class Challenges : MonoBehaviour
     {
         // Stored deadline minus now, so a positive span is time still left. With no saved date the
         // default parses to a time just before now, so a first launch generates a pair at once.
-        System.TimeSpan LastTime = DateTime.Parse(PlayerPrefs.GetString("lastdate",System.DateTime.Now.ToString())) - System.DateTime.Now;
-        if (LastTime.TotalHours >= 24 || LastTime.TotalSeconds <= 0)
+        TimeSpan timeLeft = DateTime.Parse(PlayerPrefs.GetString("lastdate",DateTime.Now.ToString())) - DateTime.Now;
+        if (timeLeft.TotalHours >= 24 || timeLeft.TotalSeconds <= 0)
         {
             Generate();
-            if(LastTime.TotalSeconds <= 0)
+            if(timeLeft.TotalSeconds <= 0)
                 UserData.User.AddCurrency(UserData.CurrencyTypes.DaysAfter, 1);
         }
         Load();
@@ -132,7 +132,7 @@ public class Challenges : MonoBehaviour
     private void Generate()
     {
         PlayerPrefs.SetString("test", "test");
-        var time = System.DateTime.Now;
+        var time = DateTime.Now;
         time = time.AddHours(24);
         // The deadline is saved with the current culture's ToString and read back with
         // DateTime.Parse, so both must use the same format.
@@ -166,7 +166,7 @@ public class Challenges : MonoBehaviour
     [SerializeField]
     private Text CounterText;
 
-    private string gettime = "";
+    private string deadline = "";
 
     /// <summary>
     /// DontLoad reuses the in-memory pair and only redraws the UI; otherwise both slots are read
@@ -190,7 +190,7 @@ public class Challenges : MonoBehaviour
             }
             // Progress 3 of 5 gives 0.6 and shows "%60". RequiredCount is above zero for every
             // entry.
-            Progress[i].fillAmount = (float)_generated[i].Progress / (float)_generated[i].RequiredCount;
+            Progress[i].fillAmount = (float)_generated[i].Progress / _generated[i].RequiredCount;
             ProgressText[i].text = "%" + Mathf.RoundToInt(Progress[i].fillAmount * 100);
             ChallengeText[i].text = GetName(_generated[i]);
             int gold, diamond;
@@ -208,7 +208,7 @@ public class Challenges : MonoBehaviour
     /// </summary>
     string GetName(Challenge challenge)
     {
-        string EndText = ChallengeIds[challenge.ChallengeType].Replace("%1", challenge.RequiredCount.ToString());
+        string EndText = ChallengeNames[challenge.ChallengeType].Replace("%1", challenge.RequiredCount.ToString());
         if (challenge.Target != null)
         {
             EndText = EndText.Replace("%2", challenge.Target.ToString().ToUpper());
@@ -223,17 +223,17 @@ public class Challenges : MonoBehaviour
             // Coroutines stop while this object is inactive, so only active time is counted toward
             // PlayGameForXMinutes.
             yield return new WaitForSeconds(1);
-            if (String.IsNullOrEmpty(gettime))
-                gettime = PlayerPrefs.GetString("lastdate", System.DateTime.Now.ToString());
-            System.TimeSpan timeElapsed = DateTime.Parse(gettime) - System.DateTime.Now;
+            if (String.IsNullOrEmpty(deadline))
+                deadline = PlayerPrefs.GetString("lastdate", DateTime.Now.ToString());
+            TimeSpan timeLeft = DateTime.Parse(deadline) - DateTime.Now;
             if (CounterText.isActiveAndEnabled)
-                CounterText.text = timeElapsed.Hours + ":" + timeElapsed.Minutes + "." + timeElapsed.Seconds;
+                CounterText.text = timeLeft.Hours + ":" + timeLeft.Minutes + "." + timeLeft.Seconds;
 
-            GameCounter++;
+            secondsPlayed++;
             // 60 one-second ticks count as one minute of play.
-            if (GameCounter == 60)
+            if (secondsPlayed == 60)
             {
-                GameCounter = 0;
+                secondsPlayed = 0;
                 MakeProgress(Challenge.Type.PlayGameForXMinutes, 1);
             }
         }
