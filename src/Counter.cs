@@ -16,19 +16,19 @@ public class Counter : MonoBehaviour
     /// First step runs at once on the given behaviour, later ones each second here. Example: 4
     /// shows "2", "1", "GO!", then closes; 1 or less just closes.
     /// </summary>
-    public void SetCounter(int seconds, MonoBehaviour coroutine)
+    public void SetCounter(int seconds, MonoBehaviour runner)
     {
         _tTime = seconds;
-        coroutine.StartCoroutine(UpdateText(0));
+        runner.StartCoroutine(UpdateText(0));
     }
 
     public UnityEvent counterFinish;
 
     public Animator animator;
     public AudioSource horn;
-    private IEnumerator UpdateText(float f=1)
+    private IEnumerator UpdateText(float delay=1)
     {
-        yield return new WaitForSeconds(f);
+        yield return new WaitForSeconds(delay);
         _tTime--;
 
         if (_tTime <= 0) {
