@@ -106,15 +106,15 @@ public class Dealer
     /// </summary>
     static void VideoWatched()
     {
-        var x = UserData.User.videoObjects.Find(v => v.Id == LastInteractedItem);
-        if (x == null)
+        var videoObject = UserData.User.videoObjects.Find(v => v.Id == LastInteractedItem);
+        if (videoObject == null)
         {
-            x = new UserData.VideoObject() { Id = LastInteractedItem };
-            UserData.User.videoObjects.Add(x);
+            videoObject = new UserData.VideoObject() { Id = LastInteractedItem };
+            UserData.User.videoObjects.Add(videoObject);
         }
 
-        x.Value++;
-        if (x.Value >= Manager.Instance._CarData.CData.CarList.Find(f=>f.Id == LastInteractedItem).ToUnlock.Amount)
+        videoObject.Value++;
+        if (videoObject.Value >= Manager.Instance._CarData.CData.CarList.Find(f=>f.Id == LastInteractedItem).ToUnlock.Amount)
         {
             UserData.User.CarList.Add(new UserData.Car(LastInteractedItem));
             SocialInterface.IncreaseMultipleAchievement(new[] { "Unlock", "Cars" }, "", 0);
@@ -166,12 +166,12 @@ public class Dealer
                     gameCar.transform.Find("holder").Find("cost").GetComponent<UnityEngine.UI.Text>().text = car.ToUnlock.Amount + "\r\nDAY PLAYING";
                     break;
                 case UserData.CurrencyTypes.Videos:
-                    var lastTransform = gameCar.transform.Find("video");
+                    var video = gameCar.transform.Find("video");
                     var vo = UserData.User.videoObjects.Find(x => x.Id == car.Id);
                     int value = vo != null ? vo.Value : 0;
                     // With 3 ads required and 1 watched, this shows "2" with the bar at 0.33.
-                    lastTransform.Find("cost").GetComponent<UnityEngine.UI.Text>().text = (car.ToUnlock.Amount - value).ToString();
-                    lastTransform.Find("fill").GetComponent<Filler>().fillAmount = ((float)value / (float)car.ToUnlock.Amount);
+                    video.Find("cost").GetComponent<UnityEngine.UI.Text>().text = (car.ToUnlock.Amount - value).ToString();
+                    video.Find("fill").GetComponent<Filler>().fillAmount = (float)value / car.ToUnlock.Amount;
                     break;
             }
         }
