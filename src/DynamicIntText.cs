@@ -59,11 +59,11 @@ public class DynamicIntText : MonoBehaviour
                 }
 
                 int currentInt = int.Parse(textString);
-                int currInt = _targetInt - currentInt;
+                int remaining = _targetInt - currentInt;
 
-                if (Mathf.Abs(currInt)>0)
+                if (Mathf.Abs(remaining)>0)
                 { 
-                    currentInt += (currInt > 0 ? 1 : -1);
+                    currentInt += (remaining > 0 ? 1 : -1);
 
                     _text.text = currentInt + AdditionalString;
                 }

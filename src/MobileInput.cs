@@ -22,7 +22,7 @@ public class MobileInput : MonoBehaviour
             {
                 return;
             }
-            Vector3 direction_of_touch = Input.GetTouch(0).position;
+            Vector3 touchPosition = Input.GetTouch(0).position;
 
             if(Time.time > TouchTime + 0.25f)
             {
@@ -31,13 +31,13 @@ public class MobileInput : MonoBehaviour
             if (!IsTouching)
             {
                 IsTouching = true;
-                FirstTouch = direction_of_touch;
+                FirstTouch = touchPosition;
                 TouchTime = Time.time;
             }
 
             // Only vertical travel counts; more than 100 pixels either way from the start point is
             // a swipe.
-            float difference = direction_of_touch.y - FirstTouch.y;
+            float difference = touchPosition.y - FirstTouch.y;
             if (Mathf.Abs(difference) > offset)
             {
                 NeedToUp = true;

@@ -23,13 +23,13 @@ public class RPMAlert : MonoBehaviour
     private void Update()
     {
         float rpm = Manager.Instance.Cars[1].rpm;
-        float current_redline = Manager.Instance.Cars[1].CData.RedLine;
+        float redLine = Manager.Instance.Cars[1].CData.RedLine;
 
         // The first matching band wins. Band edges are exclusive, so an rpm exactly on a boundary
         // such as 6000 shows no sprite for that frame.
         for (int i = 0; i < 4; i++)
         {
-            if(rpm > current_redline - 2500f + limits[i].x && rpm < (current_redline - 2500f + limits[i].y))
+            if(rpm > redLine - 2500f + limits[i].x && rpm < (redLine - 2500f + limits[i].y))
             {
                 if(!pointImage.enabled)
                 {

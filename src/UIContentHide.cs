@@ -19,7 +19,7 @@ public class UIContentHide : MonoBehaviour
 
     private void OnEnable()
     {
-        coroutine = StartCoroutine(Fixer());
+        coroutine = StartCoroutine(HideOffScreen());
     }
     private void OnDisable()
     {
@@ -33,7 +33,7 @@ public class UIContentHide : MonoBehaviour
     /// Every frame after a short delay, hides children with no corner on screen and shows those
     /// with one.
     /// </summary>
-    IEnumerator Fixer()
+    IEnumerator HideOffScreen()
     {
         yield return new WaitForSeconds(Time.deltaTime * 5);
         while (true)
