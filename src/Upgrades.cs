@@ -41,19 +41,19 @@ public class Upgrades : MonoBehaviour
         {
             return;
         }
-        for (int index1 = 0; index1 < List.Length; ++index1)
+        for (int index = 0; index < List.Length; ++index)
         {
             // Child 0 is the hidden template. Clones are appended after it, so clone i+1 belongs
             // to List[i].
             Transform child = Instantiate(Holder.GetChild(0), Holder);
             child.gameObject.SetActive(true);
-            string type = List[index1].type.ToString();
-            child.name = List[index1].type.ToString();
+            string type = List[index].type.ToString();
+            child.name = type;
             
             child.Find("Icon").GetComponent<Image>().sprite = Resources.Load<Sprite>("Icons/" + type);
             child.Find("Info").GetComponent<Text>().text = type;
-            child.Find("gem").gameObject.SetActive(List[index1].currency == UserData.CurrencyTypes.Diamond);
-            child.Find("coin").gameObject.SetActive(List[index1].currency == UserData.CurrencyTypes.Gold);
+            child.Find("gem").gameObject.SetActive(List[index].currency == UserData.CurrencyTypes.Diamond);
+            child.Find("coin").gameObject.SetActive(List[index].currency == UserData.CurrencyTypes.Gold);
 
         }
         UpdateProgress();
