@@ -109,19 +109,19 @@ public class SocialInterface : MonoBehaviour
     }
 
     /// <summary>
-    /// Increases every achievement whose name contains all the given prefixes, skipping names
+    /// Increases every achievement whose name contains all the given parts, skipping names
     /// longer than maxLength when it is nonzero and names containing notInclude.
     /// </summary>
-    public static void IncreaseMultipleAchievement(string[] prefix, string notInclude = "", int maxLength = 0)
+    public static void IncreaseMultipleAchievement(string[] parts, string notInclude = "", int maxLength = 0)
     {
         for (int i = 0; i < (int)AchievementTypes.Count; i++)
         {
-            if (prefix.Length > 0)
+            if (parts.Length > 0)
             {
                 bool isToSkip = false;
-                foreach (string prefixIn in prefix)
+                foreach (string part in parts)
                 {
-                    if (!((AchievementTypes)i).ToString().Contains(prefixIn))
+                    if (!((AchievementTypes)i).ToString().Contains(part))
                     {
                         isToSkip = true;
                     }
