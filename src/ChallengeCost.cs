@@ -9,9 +9,9 @@ public class ChallengeCost
         // OrderBy is a stable sort, so on a distance tie the earlier table entry wins. Levels
         // below 1 map to level 1 and above 20 map to level 20, e.g. level 25 costs 575 coins and
         // 45 gems.
-        var b = List.OrderBy(x => Mathf.Abs(x.Level - Level)).ToList()[0];
-        _cost = b.Coins;
-        _gem = b.Diamond;
+        var cost = List.OrderBy(x => Mathf.Abs(x.Level - Level)).ToList()[0];
+        _cost = cost.Coins;
+        _gem = cost.Diamond;
     }
 
     public class Cost

@@ -106,7 +106,7 @@ public class FacebookLogin : MonoBehaviour
             FacebookId = aToken.UserId;
 
             foreach (string perm in aToken.Permissions)
-                message += perm; ;
+                message += perm;
             Facebook.Unity.FB.API("/me?fields=id,name", Facebook.Unity.HttpMethod.GET, UserResult);
         }
         else

@@ -597,7 +597,7 @@ public class Manager : MonoBehaviour
     }
 
 	public System.Action UserWin;
-	RaceCosts.Cost.CostType _PayoutType;
+	CostType _PayoutType;
 	public void GetReward()
     {
 		User.AddCurrency(_PayoutType == CostType.Gold ? CurrencyTypes.Gold : CurrencyTypes.Diamond, _RewardPayout);
