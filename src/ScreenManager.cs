@@ -127,9 +127,7 @@ public class ScreenManager : MonoBehaviour
         switch (type)
         {
             case UserData.CurrencyTypes.XP:
-                // Both operands are passed straight through, so if NextLevel is an int this is
-                // integer division and the bar shows only 0 or 1.
-                XPFiller.fillAmount = (amount / UserData.User.NextLevel);
+                XPFiller.fillAmount = amount / UserData.User.NextLevel;
                 break;
             case UserData.CurrencyTypes.Level:
                 XPText.text = amount.ToString();
@@ -209,9 +207,8 @@ public class ScreenManager : MonoBehaviour
 
     public void SnapToCurrentCar()
     {
-        RectTransform target;
         string currCarId = UserData.User.CarList[UserData.User.CurrentCar].CarId.Replace("/", "");
-        target = DealerHolder.transform.Find(currCarId).GetComponent<RectTransform>();
+        RectTransform target = DealerHolder.transform.Find(currCarId).GetComponent<RectTransform>();
         // Forces layout so the positions read below reflect this frame's layout.
         Canvas.ForceUpdateCanvases();
 
